@@ -13,7 +13,7 @@ namespace Galnovo
             UserNotLoggedIn = 32,
             ChatRestriction = 64,
             UGCRestriction = 128,
-            OnlinePlayRestricted = 128,
+            OnlinePlayRestricted = 256,
             GenericFailure = 512,
         }
 

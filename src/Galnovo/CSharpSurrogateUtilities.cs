@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.Serialization;
 using UnityEngine;
 
@@ -59,6 +60,40 @@ namespace Galnovo
             color.a = (float)info.GetValue("a", typeof(float));
             obj = color;
             return obj;
+        }
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class ASurrogate : Attribute
+    {
+        public Type SurrogateType { get; private set; }
+        public Type TargetType { get; private set; }
+
+        public ASurrogate(Type surrogateType, Type targetType)
+        {
+            SurrogateType = surrogateType;
+            TargetType = targetType;
+        }
+    }
+
+    public static class CSharpSurrogateUtilities
+    {
+        /// <summary>
+        /// Holds an instance of every [ASurrogate] class of this assembly for its target type, in
+        /// every streaming context.
+        /// </summary>
+        public static SurrogateSelector CreateSurrogateSelector()
+        {
+            SurrogateSelector selector = new SurrogateSelector();
+            foreach (Type type in typeof(CSharpSurrogateUtilities).Assembly.GetTypes())
+            {
+                ASurrogate surrogate = (ASurrogate)Attribute.GetCustomAttribute(type, typeof(ASurrogate));
+                if (surrogate != null)
+                {
+                    selector.AddSurrogate(surrogate.TargetType, new StreamingContext(StreamingContextStates.All), (ISerializationSurrogate)Activator.CreateInstance(surrogate.SurrogateType));
+                }
+            }
+            return selector;
         }
     }
 }

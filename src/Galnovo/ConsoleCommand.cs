@@ -1,6 +1,5 @@
 using System;
-using Nintendo;
-using RewiredInternal;
+using System.Collections.Generic;
 namespace Galnovo
 {
     public class ConsoleCommand : Singleton<ConsoleCommand>
@@ -216,6 +215,12 @@ namespace Galnovo
         {
             public StaticCommand(string name, ConsoleCommandFunction callback, string desc, string exampleUsage)
             {
+                Action register = () => Instance.RegisterCommand(name, callback, desc, exampleUsage);
+                s_staticCommands.Add(register);
+                if (Instance != null)
+                {
+                    register();
+                }
             }
         }
 
@@ -225,54 +230,184 @@ namespace Galnovo
 
         public delegate AutoCompleteResult ConsoleAutoCompleteFunction(string paramValue, int paramIndex);
 
+        private class Command
+        {
+            public ConsoleCommandFunction Callback;
+            public ConsoleAutoCompleteFunction AutoComplete;
+            public string Help;
+            public string Example;
+        }
+
+        private abstract class Variable
+        {
+            public string Description;
+            public ConsoleCommandFunction CommandListeners;
+            public ConsoleVariableStateFunction StateListeners;
+
+            public abstract void Execute(Parameters parameters);
+        }
+
+        private class Variable<T> : Variable
+        {
+            public T Value;
+
+            /// <summary>
+            /// Returns whether the value changed, which is when state listeners are due.
+            /// </summary>
+            public bool Set(T value)
+            {
+                bool changed = !EqualityComparer<T>.Default.Equals(Value, value);
+                Value = value;
+                return changed;
+            }
+
+            public override void Execute(Parameters parameters)
+            {
+                T value;
+                if (parameters.Count == 1)
+                {
+                    Instance.WriteLine(parameters.GetValue(0) + " = " + Convert.ToString(Value, System.Globalization.CultureInfo.InvariantCulture));
+                }
+                else if (parameters.GetValue<T>(1, out value))
+                {
+                    // Command listeners run whether or not the value changed, before the state
+                    // listeners.
+                    bool changed = Set(value);
+                    CommandListeners?.Invoke(parameters);
+                    if (changed)
+                    {
+                        StateListeners?.Invoke();
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Every StaticCommand made so far; each console registers them all when it awakes.
+        /// </summary>
+        private static List<Action> s_staticCommands = new List<Action>();
+
+        private Dictionary<string, Command> m_commands = new Dictionary<string, Command>(StringComparer.OrdinalIgnoreCase);
+
+        private Dictionary<string, Variable> m_variables = new Dictionary<string, Variable>(StringComparer.OrdinalIgnoreCase);
+
         public bool ConsoleIsDisplayed => false;
+
+        protected override void Awake()
+        {
+            base.Awake();
+            foreach (Action register in s_staticCommands)
+            {
+                register();
+            }
+        }
+
+        private Variable<T> FindVariable<T>(string name)
+        {
+            Variable variable;
+            m_variables.TryGetValue(name, out variable);
+            return variable as Variable<T>;
+        }
 
         public bool CreateVariable<T>(string name, T initialValue, string description = "", ConsoleCommandFunction callback = null)
         {
-            return true;
+            return m_variables.TryAdd(name, new Variable<T> { Value = initialValue, Description = description, CommandListeners = callback });
         }
 
         public void DestroyVariable(string name)
         {
+            // A quality setting without a console variable passes a null name.
+            if (name != null)
+            {
+                m_variables.Remove(name);
+            }
         }
 
         public void ExecuteLine(string inputLine)
         {
+            Parameters parameters = new Parameters(inputLine);
+            Command command;
+            Variable variable;
+            if (parameters.Count == 0)
+            {
+                return;
+            }
+            if (m_commands.TryGetValue(parameters.GetValue(0), out command))
+            {
+                command.Callback(parameters);
+            }
+            else if (m_variables.TryGetValue(parameters.GetValue(0), out variable))
+            {
+                variable.Execute(parameters);
+            }
+            else
+            {
+                WriteLine("Error: unknown command or variable \"" + parameters.GetValue(0) + "\"");
+            }
         }
 
         public T GetVariable<T>(string name, T defaultValue)
         {
-            return defaultValue;
+            Variable<T> variable = FindVariable<T>(name);
+            return variable != null ? variable.Value : defaultValue;
         }
 
         public void SetVariable<T>(string name, T value)
         {
+            Variable<T> variable = FindVariable<T>(name);
+            if (variable != null && variable.Set(value))
+            {
+                variable.StateListeners?.Invoke();
+            }
         }
 
         public void WriteLine(string message)
         {
+            UnityEngine.Debug.Log(message);
         }
 
         public void RegisterCommand(string name, ConsoleCommandFunction callback, string helpDescription = "(no description)", string exampleUsage = "", bool register = true)
         {
+            RegisterCommand(name, callback, null, helpDescription, exampleUsage, register);
         }
 
         public void RegisterCommand(string name, ConsoleCommandFunction callback, ConsoleAutoCompleteFunction autocomplete, string helpDescription = "(no description)", string exampleUsage = "", bool register = true)
         {
+            if (register)
+            {
+                m_commands[name] = new Command { Callback = callback, AutoComplete = autocomplete, Help = helpDescription, Example = exampleUsage };
+            }
+            else
+            {
+                m_commands.Remove(name);
+            }
         }
 
         public bool RegisterVariableCommandListener<T>(string name, ConsoleCommandFunction callback, bool register)
         {
-            return false;
+            Variable<T> variable = FindVariable<T>(name);
+            if (variable == null)
+            {
+                return false;
+            }
+            DelegateExtensions.Register<ConsoleCommandFunction>(ref variable.CommandListeners, callback, register, true);
+            return true;
         }
 
         public bool RegisterVariableStateListener<T>(string name, ConsoleVariableStateFunction callback, bool register)
         {
-            return false;
+            Variable<T> variable = FindVariable<T>(name);
+            if (variable == null)
+            {
+                return false;
+            }
+            DelegateExtensions.Register<ConsoleVariableStateFunction>(ref variable.StateListeners, callback, register, true);
+            return true;
         }
 
         public void RemoveCommandIfExists(string name)
         {
+            m_commands.Remove(name);
         }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using Nintendo;
 namespace Galnovo
 {
     public abstract class ControllerManager : Singleton<ControllerManager>
@@ -37,10 +36,12 @@ namespace Galnovo
 
             public ControllerArg(bool enableExplainText = false, bool enableIdentificationColor = false, bool enableLeftJustify = true, bool enablePermitJoyDual = true, bool enableSingleMode = false, bool enableTakeOverConnection = true, byte[,] identificationColors = null, byte playerCountMax = 4, byte playerCountMin = 1, JoyconStyle npadStyle = JoyconStyle.JoyDual, bool lockUnityThreads = true, Tuple<string, int>[] explainText = null)
             {
+                m_lockUnityThreads = lockUnityThreads;
             }
 
             public ControllerArg(byte playerCountMax, byte playerCountMin, JoyconStyle npadStyle, bool lockUnityThreads)
             {
+                m_lockUnityThreads = lockUnityThreads;
             }
         }
 

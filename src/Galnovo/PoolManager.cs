@@ -493,10 +493,12 @@ namespace Galnovo
 
         private static void OnPoolStackChanged()
         {
+            s_stackEnabled = GamePreferences.PoolManagerStack.Value;
         }
 
         private static void OnSlowAssertionChanged()
         {
+            s_checkEnabled = GamePreferences.PoolManagerCheck.Value;
         }
     }
 }

@@ -44,6 +44,20 @@ namespace Galnovo
         }
     }
 
+    public interface IResourceInstance
+    {
+        void Instantiate(Transform parent);
+    }
+
+    [Serializable]
+    public class ResourcePointerGeneric<T> where T : UnityEngine.Object
+    {
+        [SerializeField]
+        private T m_resource = null;
+
+        public T Resource { get { return m_resource; } }
+    }
+
     [Serializable]
     public class ResourceInstance<T> : IResourceInstance where T : UnityEngine.Object
     {

@@ -3,9 +3,7 @@ namespace ElviTro.MassiveVegetation {
     using System.Linq;
     using UnityEngine;
     using UnityEngine.Rendering;
-    using UnityEngine.Profiling;
     using System;
-    using UnityEngine.Assertions;
 
     /// <summary>
     /// Stores every billboard as one point vertex of a single mesh, with per-unit size and atlas
@@ -148,9 +146,10 @@ namespace ElviTro.MassiveVegetation {
                 float area = RestrictToBounds.size.x * RestrictToBounds.size.z;
                 if (area > 0)
                 {
-                    // Divides the vertex cap by the bounds' X-Z area, so 100 by 100 gives 6.5534.
-                    // A zero or negative area returns 0.001.
-                    float est = (float)MaxVertexCount / (float)area;                    
+                    // The separation at which EstimatedNumberOfBillboardsInBounds reaches the vertex
+                    // cap: the square root of the bounds' X-Z area over MaxVertexCount, so 100 by 100
+                    // gives about 0.39. A zero or negative area returns 0.001.
+                    float est = Mathf.Sqrt((float)area / (float)MaxVertexCount);                    
                     return est;
                 }
                 return 0.001f;
@@ -663,8 +662,8 @@ namespace ElviTro.MassiveVegetation {
                 indices[vertIdx] = vertIdx;
                 // The vertex color carries per-unit data rather than a tint. Red and green hold
                 // the world width and height, and alpha holds the atlas part index clamped to
-                // 0..mParts.Length.
-                colors[vertIdx] = new Color(bbu.WorldSize.x, bbu.WorldSize.y, 0, Mathf.Clamp(bbu.AtlasPartIdx, 0, mParts.Length));                
+                // 0..mParts.Length - 1, the last part, as RandSizeBillBoard clamps it.
+                colors[vertIdx] = new Color(bbu.WorldSize.x, bbu.WorldSize.y, 0, Mathf.Clamp(bbu.AtlasPartIdx, 0, mParts.Length - 1));                
                 // Each unit adds a box of its width, height and width around its position. The
                 // bounds start as a zero-size box at the origin, so the local origin is always
                 // included.
@@ -1039,6 +1038,8 @@ namespace ElviTro.MassiveVegetation {
             int partRandomIdx = GetRandomSpriteIdx();
             BillBoardUnit newUnit = new BillBoardUnit(pLocalPos, mParts[partRandomIdx].DefaultWorldSize, partRandomIdx);
             newUnit.RandomizeSize(mParts[partRandomIdx].DefaultWorldSize, mParts[partRandomIdx].AllowedWorldSizeVariation, mParts[partRandomIdx].Aspect, false, mParts[partRandomIdx].AllowSpriteFlip);
+            // The new unit joins Units, so adding a billboard at a point adds it.
+            Units.Add(newUnit);
             return newUnit;
         }
 

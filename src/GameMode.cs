@@ -1,0 +1,10 @@
+public class GameMode
+{
+}
+
+/// <summary>
+/// The mode while playing.
+/// </summary>
+public class InGameGameMode : GameMode
+{
+}
