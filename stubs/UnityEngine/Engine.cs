@@ -41,8 +41,8 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// One frame: Start on scripts not yet started, Update on every enabled script of every
-        /// active object, then the coroutines.
+        /// One frame: Start on scripts not yet started, Update on every enabled script, then the
+        /// coroutines.
         /// </summary>
         public static void RunFrame()
         {
@@ -50,10 +50,7 @@ namespace UnityEngine
             List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
             foreach (GameObject gameObject in s_objects)
             {
-                if (gameObject.activeInHierarchy)
-                {
-                    behaviours.AddRange(gameObject.GetComponents<MonoBehaviour>());
-                }
+                behaviours.AddRange(gameObject.GetComponents<MonoBehaviour>());
             }
             foreach (MonoBehaviour behaviour in behaviours)
             {

@@ -50,11 +50,6 @@ namespace UnityEngine
             return base.GetHashCode();
         }
 
-        public static T Instantiate<T>(T original) where T : Object
-        {
-            return Instantiate(original, null);
-        }
-
         /// <summary>
         /// A game object is cloned with its components and children, keeping its local pose under
         /// parent; a component clones its game object and gives back its own copy.
@@ -158,8 +153,6 @@ namespace UnityEngine
         public Transform transform { get; private set; }
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
-        public bool activeSelf { get; private set; } = true;
-        public bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
         public GameObject(string name)
         {
@@ -168,11 +161,6 @@ namespace UnityEngine
             transform.m_gameObject = this;
             m_components.Add(transform);
             Engine.s_objects.Add(this);
-        }
-
-        public void SetActive(bool value)
-        {
-            activeSelf = value;
         }
 
         /// <summary>

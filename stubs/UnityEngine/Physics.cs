@@ -12,7 +12,7 @@ namespace UnityEngine
     public static class Physics
     {
         /// <summary>
-        /// The nearest hit of the ray with the world box of a collider on an active object whose
+        /// The nearest hit of the ray with the world box of a collider on an object whose
         /// layer is in the mask. As in Unity, a collider the ray starts inside is not hit.
         /// </summary>
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
@@ -22,7 +22,7 @@ namespace UnityEngine
             bool hit = false;
             foreach (GameObject gameObject in Engine.LiveObjects)
             {
-                if (!gameObject.activeInHierarchy || (layerMask & (1 << gameObject.layer)) == 0)
+                if ((layerMask & (1 << gameObject.layer)) == 0)
                 {
                     continue;
                 }
@@ -38,7 +38,6 @@ namespace UnityEngine
                         nearest = enter;
                         hit = true;
                         hitInfo.point = ray.GetPoint(enter);
-                        hitInfo.distance = enter;
                     }
                 }
             }

@@ -12,7 +12,7 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         /// <summary>
-        /// The first enabled camera on an active object tagged "MainCamera".
+        /// The first enabled camera on an object tagged "MainCamera".
         /// </summary>
         public static Camera main
         {
@@ -21,7 +21,7 @@ namespace UnityEngine
                 foreach (GameObject gameObject in Engine.LiveObjects)
                 {
                     Camera camera = gameObject.GetComponent<Camera>();
-                    if (camera != null && camera.enabled && gameObject.activeInHierarchy && gameObject.tag == "MainCamera")
+                    if (camera != null && camera.enabled && gameObject.tag == "MainCamera")
                     {
                         return camera;
                     }
@@ -92,7 +92,6 @@ namespace UnityEngine
     {
         private readonly Dictionary<string, float> m_floats = new Dictionary<string, float>();
         private readonly Dictionary<string, Vector4[]> m_vectorArrays = new Dictionary<string, Vector4[]>();
-        private readonly Dictionary<string, Texture> m_textures = new Dictionary<string, Texture>();
         private readonly HashSet<string> m_keywords = new HashSet<string>();
         private readonly Dictionary<string, string> m_tags = new Dictionary<string, string>();
 
@@ -128,15 +127,11 @@ namespace UnityEngine
             return values;
         }
 
+        /// <summary>
+        /// The stand-in never renders, so no texture is kept.
+        /// </summary>
         public void SetTexture(string name, Texture value)
         {
-            m_textures[name] = value;
-        }
-
-        public Texture GetTexture(string name)
-        {
-            m_textures.TryGetValue(name, out Texture value);
-            return value;
         }
 
         public void EnableKeyword(string keyword)

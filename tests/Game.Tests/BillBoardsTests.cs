@@ -55,6 +55,9 @@ public class BillBoardsTests
             Assert.Equal(u.Position, Mesh.vertices[i]);
             Assert.Equal(new Color(u.WorldSize.x, u.WorldSize.y, 0, u.AtlasPartIdx), Mesh.colors[i]);
         }
+        Material material = m_bb.GetComponent<MeshRenderer>().sharedMaterial;
+        Assert.Equal(new Vector4(0, 1, 1, 0), material.GetVectorArray("mSpriteAtlasUVCoords")[1]);
+        Assert.Equal(new Vector4(0.5f, 0, 0, 0), material.GetVectorArray("mSpriteAtlasPivotCenters01")[1]);
     }
 
     [Fact]
