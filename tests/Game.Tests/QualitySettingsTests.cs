@@ -25,7 +25,7 @@ public class QualitySettingsTests
         public static QualitySetting<int> Z = new QualitySetting<int>("a", "z", 0);
         public static QualitySetting<int> B = new QualitySetting<int>("b", "b", 0);
         public static QualitySetting<int> Dup = new QualitySetting<int>("B", "B", 0);
-        public static int NotASetting;
+        public static int NotASetting = 0;
     }
 
     ConsoleCommand m_console;
