@@ -138,6 +138,19 @@ public class BillBoardsTests
         AssertMode(mat, RenderQueue.Geometry, "Opaque", false, BlendMode.One, BlendMode.Zero, BlendMode.Zero);
     }
 
+    [Fact]
+    public void FakeShadowKeywordFollowsShadowMode()
+    {
+        m_bb.CastShadows = BillBoards.eCastShadows.FakeProjection;
+        m_bb.Refresh();
+        MeshRenderer render = m_bb.GetComponent<MeshRenderer>();
+        Assert.True(render.sharedMaterial.IsKeywordEnabled("FAKE_SHADOW_TEXTURE"));
+        m_bb.CastShadows = BillBoards.eCastShadows.Off;
+        m_bb.Refresh();
+        Assert.False(render.sharedMaterial.IsKeywordEnabled("FAKE_SHADOW_TEXTURE"));
+        Assert.Equal(ShadowCastingMode.Off, render.shadowCastingMode);
+    }
+
     static void AssertMode(Material mat, RenderQueue queue, string type, bool alphaTest, BlendMode src, BlendMode dst, BlendMode dstAlpha)
     {
         Assert.Equal((int)queue, mat.renderQueue);

@@ -8,13 +8,6 @@ using PlayerId = Galnovo.BasePlayerHandle.PlayerId;
 
 public class ComponentTests
 {
-    class Controllers : ControllerManager
-    {
-        public override void Initialize(Action<bool> initCallback) { }
-        public override void ShowControllerPrompt(ControllerArg arg) { }
-        public override void OnControllerDisconnected(object obj) { }
-    }
-
     class OtherId : PlayerId
     {
         public OtherId(int value) : base(value) { }
@@ -144,10 +137,14 @@ public class ComponentTests
     [Fact]
     public void SetSwitchArgsDefaultsLockOnSingleOff()
     {
-        Controllers controllers = new GameObject("Controllers").AddComponent<Controllers>();
+        new GameObject("ControllerManager").AddComponent<DefaultControllerManager>();
+        DefaultControllerManager controllers = (DefaultControllerManager)ControllerManager.Instance;
         controllers.SetSwitchArgs(false, true);
+        controllers.OnControllerDisconnected(null);
+        Assert.False(controllers.LastPrompt.LockUnityThreads);
         controllers.SetSwitchArgs();
-        Assert.True(controllers.LockUnityThreadsForSwitchApplet);
+        controllers.OnControllerDisconnected(null);
+        Assert.True(controllers.LastPrompt.LockUnityThreads);
         Assert.False(controllers.EnableSingleModeForSwitchApplet);
     }
 }

@@ -437,6 +437,7 @@ namespace ElviTro.MassiveVegetation {
                     break;
                 case eCastShadows.Off:
                     mRender.shadowCastingMode = ShadowCastingMode.Off;                    
+                    mRender.sharedMaterial.DisableKeyword("FAKE_SHADOW_TEXTURE");
                     break;
             }
 
