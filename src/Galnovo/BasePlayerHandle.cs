@@ -33,16 +33,17 @@ namespace Galnovo
         public class PlayerId
         {
             /// <summary>
-            /// Ids compare by Value only, so two instances holding the same number are equal.
+            /// Ids compare by Value only, so two instances holding the same number are equal. A null
+            /// id equals only null.
             /// </summary>
             public static bool operator!= (PlayerId first, PlayerId second)
             {
-                return first.Value != second.Value;
+                return !(first == second);
             }
 
             public static bool operator== (PlayerId first, PlayerId second)
             {
-                return first.Value == second.Value;
+                return ReferenceEquals(first, null) ? ReferenceEquals(second, null) : !ReferenceEquals(second, null) && first.Value == second.Value;
             }
 
             public override string ToString()

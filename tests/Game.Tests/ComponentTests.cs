@@ -123,6 +123,8 @@ public class ComponentTests
         Assert.Equal(a.GetHashCode(), b.GetHashCode());
         Assert.False(a.Equals(new OtherId(3)));
         Assert.False(a.Equals(3));
+        PlayerId none = null;
+        Assert.True(a != none && none != a && !(none == a) && none == null);
 
         int seen = 0;
         foreach (BasePlayerHandle.UserAccountErrorType error in Enum.GetValues<BasePlayerHandle.UserAccountErrorType>())

@@ -640,6 +640,7 @@ namespace ElviTro.MassiveVegetation {
             // With no units the mesh filter is left empty, and Count then reports zero.
             if (numLocalVertices == 0)
             {
+                DestroyImmediate(m);
                 return;
             }
 
